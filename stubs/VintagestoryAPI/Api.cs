@@ -89,7 +89,10 @@ namespace Vintagestory.API.Common
         void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
     }
 
-    public partial interface IAssetManager { }
+    public partial interface IAssetManager
+    {
+        Dictionary<AssetLocation, T> GetMany<T>(ILogger logger, string pathBegins, string domain = null);
+    }
     public interface IParticlePropertiesProvider { }
 }
 
