@@ -112,7 +112,7 @@ public class EntityFishingHook : Entity
 
                 } else if (rewardsSpawned == false && !biting && ModConfig.Loaded.fishingEntities)
                 {
-                    rewardStack = sapi.World.GetNearestEntity(ServerPos.XYZ, 2, 2);
+                    rewardStack = sapi.World.GetNearestEntity(ServerPos.XYZ, 2, 2, e => e != this);
 
                     if (rewardStack?.Code.FirstCodePart() == "fishinghook" || rewardStack == castedBy)
                     {

@@ -1,0 +1,5 @@
+using Vintagestory.API.Common.Entities;
+
+public class EntityLeviathanHead : Entity
+{
+}
