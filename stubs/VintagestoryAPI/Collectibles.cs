@@ -15,7 +15,7 @@ namespace Vintagestory.API.Common
         public AssetLocation Code;
         public string Class;
         public JsonObject Attributes = new JsonObject(null);
-        public Dictionary<string, string> Variant = new Dictionary<string, string>();
+        public RelaxedReadOnlyDictionary<string, string> Variant = new();
         public int MaxStackSize = 64;
         public int Durability;
         protected ICoreAPI api;

@@ -118,7 +118,7 @@ namespace Vintagestory.Common
                     var obj = (CollectibleObject)Activator.CreateInstance(dict[vjson["class"]?.ToString() ?? (folder == "blocktypes" ? "Block" : "Item")]);
                     obj.Code = code;
                     obj.Class = vjson["class"]?.ToString();
-                    obj.Variant = variant;
+                    obj.Variant = new(variant);
                     obj.LoadFromJson(vjson);
                     if (obj is Block block)
                     {
