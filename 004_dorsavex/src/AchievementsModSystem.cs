@@ -30,7 +30,7 @@ namespace Achievements
     {
       TryLoadConfig(api);
       patcher = new Harmony("fentavel");
-      patcher.PatchCategory("fentavel");
+      patcher.PatchCategory("nat-achievements");
       api.RegisterEntityBehaviorClass("fentavel", typeof(EntityBehaviorAchievements));
     }
     public override void AssetsLoaded(ICoreAPI api)

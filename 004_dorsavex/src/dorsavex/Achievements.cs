@@ -89,6 +89,7 @@ namespace Achievements
 		internal static void SetupAchievements()
 		{
 			allAchievements = new List<Achievement>();
+			jsonAchievements.Clear(); modCategories.Clear();
 			firstFlint = RegisterAchievement("dorsavex", "firstflint", "flint").WithSortOrder(0);
 			firstClay = RegisterAchievement("dorsavex", "firstclay", "clay-fire").WithSortOrder(1);
 			firstCopper = RegisterAchievement("dorsavex", "firstcopper", "ingot-copper").WithSortOrder(2);

@@ -1,0 +1,14 @@
+namespace dorsavex.Achievements.JsonLoader
+{
+  public enum AchievementJsonCriteria
+  {
+    ManualUnlocking,
+    PlaceAnyBlock,
+    DestroyAnyBlock,
+    EatAny,
+    KillAnyEntity,
+    HaveAnyInInventory,
+    HaveAllInInventory,
+    CreateAnyFromGridRecipe
+  }
+}
