@@ -33,7 +33,7 @@ namespace workbenchexpansion.src.blockentity
 
         public float CraftSpeed => playersGrinding.Count > 0 ? craftSpeed : 0;
 
-        public virtual string DialogTitle => Lang.Get(WorkbenchExpansionMod.MOD_ID + "dialog-extended-workbench-title");
+        public virtual string DialogTitle => Lang.Get(WorkbenchExpansionMod.MOD_ID + ":dialog-extended-workbench-title");
 
         protected ILoadedSound ambientSound;
         protected GuiDialogBlockEntityWorkbenchExtended clientDialog;
