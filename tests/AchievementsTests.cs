@@ -52,6 +52,9 @@ public class AchievementsTests
         Assert.True(Got("anyflower", p) && !Got("allflowers", p));
         p.Inventory.TryGiveItemstack(game.Stack("flower-heather"));
         Assert.True(Got("allflowers", p));
+        p.Inventory.ActiveHotbarSlot.Itemstack = game.Stack("bread-cassava-perfect");
+        game.UseItem(p, holdSeconds: 1.2f);
+        Assert.True(Got("eatbread", p) && p.Inventory.ActiveHotbarSlot.Empty);
     }
 
     [Fact]

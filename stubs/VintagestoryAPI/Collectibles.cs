@@ -44,8 +44,10 @@ namespace Vintagestory.API.Common
 
         public virtual void OnLoaded(ICoreAPI api) { this.api = api; }
         public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling) { }
-        public virtual bool OnHeldInteractStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel) => false;
-        public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel) { }
+        public virtual bool OnHeldInteractStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
+            => GetNutritionProperties(byEntity.World, slot.Itemstack, byEntity) != null && secondsUsed < 1;
+        // holding use on food eats it
+        public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel) => tryEatStop(secondsUsed, slot, byEntity);
         public virtual int GetMaxDurability(ItemStack stack) => Durability;
 
         /// <summary>Hook for the parts of the stand-in that read more of the type's JSON</summary>
