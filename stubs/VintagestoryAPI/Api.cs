@@ -65,9 +65,7 @@ namespace Vintagestory.API.Common
         EntityProperties GetEntityType(AssetLocation entityCode);
         IPlayer PlayerByUid(string playerUid);
         IPlayer[] AllPlayers { get; }
-        IPlayer[] AllOnlinePlayers { get; }
         Entity GetEntityById(long entityId);
-        IEnumerable<Entity> LoadedEntities { get; }
         void SpawnEntity(Entity entity);
         Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null);
         Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);

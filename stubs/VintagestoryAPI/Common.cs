@@ -32,7 +32,6 @@ namespace Vintagestory.API.Common
         public string FirstCodePart() => Path.Split('-')[0];
         public string SecondCodePart() { var p = Path.Split('-'); return p.Length > 1 ? p[1] : null; }
         public AssetLocation Clone() => new AssetLocation(Domain, Path);
-        public string ToShortString() => Domain == "game" ? Path : ToString();
         /// <summary>Whether this location matches a pattern with * wildcards, of the same domain</summary>
         public bool WildCardMatch(AssetLocation pattern)
         {
@@ -108,11 +107,10 @@ namespace Vintagestory.API.Common
     {
         public BlockPos Position;
         public BlockFacing Face;
-        public Vec3d HitPosition = new Vec3d(0.5, 0.5, 0.5);
         public Block Block;
         public BlockSelection() { }
         public BlockSelection(BlockPos pos, BlockFacing face, Block block) { Position = pos; Face = face; Block = block; }
-        public BlockSelection Clone() => new BlockSelection(Position?.Copy(), Face, Block) { HitPosition = HitPosition?.Clone() };
+        public BlockSelection Clone() => new BlockSelection(Position?.Copy(), Face, Block);
     }
 
     public partial class EntitySelection

@@ -1,7 +1,6 @@
 // Stand-in for the game's API (Vintagestory.API.Datastructures), written from the mods' calls.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Newtonsoft.Json.Linq;
 using Vintagestory.API.Common;
 
@@ -33,16 +32,12 @@ namespace Vintagestory.API.Datastructures
         void RemoveAttribute(string key);
         void SetString(string key, string value);
         void SetInt(string key, int value);
-        void SetLong(string key, long value);
         void SetFloat(string key, float value);
-        void SetDouble(string key, double value);
         void SetBool(string key, bool value);
         void SetItemstack(string key, ItemStack value);
         string GetString(string key, string defaultValue = null);
         int GetInt(string key, int defaultValue = 0);
-        long GetLong(string key, long defaultValue = 0);
         float GetFloat(string key, float defaultValue = 0);
-        double GetDouble(string key, double defaultValue = 0);
         bool GetBool(string key, bool defaultValue = false);
         ItemStack GetItemstack(string key);
         ITreeAttribute GetTreeAttribute(string key);
@@ -58,7 +53,6 @@ namespace Vintagestory.API.Datastructures
             get => attributes.TryGetValue(key, out var a) ? a : null;
             set => attributes[key] = value;
         }
-        public int Count => attributes.Count;
         public bool HasAttribute(string key) => attributes.ContainsKey(key);
         public void RemoveAttribute(string key) => attributes.Remove(key);
         public object GetValue() => this;
@@ -74,16 +68,12 @@ namespace Vintagestory.API.Datastructures
 
         public void SetString(string key, string value) => Set(key, value);
         public void SetInt(string key, int value) => Set(key, value);
-        public void SetLong(string key, long value) => Set(key, value);
         public void SetFloat(string key, float value) => Set(key, value);
-        public void SetDouble(string key, double value) => Set(key, value);
         public void SetBool(string key, bool value) => Set(key, value);
         public void SetItemstack(string key, ItemStack value) => Set(key, value?.Clone());
         public string GetString(string key, string defaultValue = null) => Get(key, defaultValue);
         public int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public long GetLong(string key, long defaultValue = 0) => Get(key, defaultValue);
         public float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
-        public double GetDouble(string key, double defaultValue = 0) => Get(key, defaultValue);
         public bool GetBool(string key, bool defaultValue = false) => Get(key, defaultValue);
         public ItemStack GetItemstack(string key) => (this[key] as ScalarAttribute)?.value as ItemStack;
         public ITreeAttribute GetTreeAttribute(string key) => this[key] as ITreeAttribute;
@@ -116,12 +106,9 @@ namespace Vintagestory.API.Datastructures
         public bool Exists => Token != null && Token.Type != JTokenType.Null;
         public string AsString(string defaultValue = null) => Exists ? Token.ToString() : defaultValue;
         public int AsInt(int defaultValue = 0) => Exists ? Token.Value<int>() : defaultValue;
-        public float AsFloat(float defaultValue = 0) => Exists ? Token.Value<float>() : defaultValue;
         public double AsDouble(double defaultValue = 0) => Exists ? Token.Value<double>() : defaultValue;
         public bool AsBool(bool defaultValue = false) => Exists ? Token.Value<bool>() : defaultValue;
         public bool IsTrue(string key) => this[key].AsBool(false);
-        public T AsObject<T>(T defaultValue = default) => Exists ? Token.ToObject<T>() : defaultValue;
-        public JsonObject[] AsArray() => (Token as JArray)?.Select(t => new JsonObject(t)).ToArray() ?? new JsonObject[0];
         public override string ToString() => Token?.ToString();
     }
 }

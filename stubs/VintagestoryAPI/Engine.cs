@@ -200,8 +200,9 @@ namespace Vintagestory.Common
         internal void TriggerIsPlayerReady() { var h = EnumHandling.PassThrough; IsPlayerReady?.Invoke(ref h); }
     }
 
-    public partial class ServerNetworkAPI : IServerNetworkAPI { protected Game game; public ServerNetworkAPI(Game game) { this.game = game; } }
-    public partial class ClientNetworkAPI : IClientNetworkAPI { protected Game game; public ClientNetworkAPI(Game game) { this.game = game; } }
+    public partial class NetworkAPI { protected Game game; public NetworkAPI(Game game) { this.game = game; } }
+    public partial class ServerNetworkAPI : NetworkAPI, IServerNetworkAPI { public ServerNetworkAPI(Game game) : base(game) { } }
+    public partial class ClientNetworkAPI : NetworkAPI, IClientNetworkAPI { public ClientNetworkAPI(Game game) : base(game) { } }
 
     public abstract partial class CoreAPIBase : ICoreAPI
     {
@@ -307,9 +308,7 @@ namespace Vintagestory.Common
 
         public IPlayer PlayerByUid(string playerUid) => Game.Players.FirstOrDefault(p => p.PlayerUID == playerUid);
         public IPlayer[] AllPlayers => Game.Players.ToArray();
-        public IPlayer[] AllOnlinePlayers => Game.Players.ToArray();
         public Entity GetEntityById(long entityId) => Game.Entities.TryGetValue(entityId, out var e) ? e : null;
-        public IEnumerable<Entity> LoadedEntities => Game.Entities.Values;
 
         public void SpawnEntity(Entity entity) => Game.SpawnEntity(entity);
         public Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null)

@@ -13,8 +13,7 @@ namespace Vintagestory.API.Common.Entities
     public partial class EntityPos
     {
         public double X, Y, Z;
-        public float Yaw, Pitch;
-        public int Dimension;
+        public float Yaw;
         public Vec3d Motion = new Vec3d();
 
         public EntityPos() { }
@@ -24,7 +23,7 @@ namespace Vintagestory.API.Common.Entities
         public EntityPos SetPos(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public EntityPos SetPos(Vec3d pos) => SetPos(pos.X, pos.Y, pos.Z);
         public EntityPos SetPos(EntityPos pos) => SetPos(pos.X, pos.Y, pos.Z);
-        public EntityPos SetFrom(EntityPos pos) { SetPos(pos); Yaw = pos.Yaw; Pitch = pos.Pitch; Motion = pos.Motion.Clone(); return this; }
+        public EntityPos SetFrom(EntityPos pos) { SetPos(pos); Yaw = pos.Yaw; Motion = pos.Motion.Clone(); return this; }
         public EntityPos Add(double dx, double dy, double dz) { X += dx; Y += dy; Z += dz; return this; }
         public EntityPos Copy() => new EntityPos().SetFrom(this);
         public double DistanceTo(Vec3d pos) => XYZ.DistanceTo(pos);
@@ -126,7 +125,6 @@ namespace Vintagestory.API.Common
     public partial class EntityControls
     {
         public bool Sneak;
-        public bool Sprint;
     }
 
     public partial class EntityAgent : Entity

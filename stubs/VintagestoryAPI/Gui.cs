@@ -17,17 +17,14 @@ namespace Vintagestory.API.Client
         ICoreClientAPI capi;
         public GuiAPI(ICoreClientAPI capi) { this.capi = capi; }
         public List<GuiDialog> OpenedGuis { get; } = new List<GuiDialog>();
-        public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(dialogName);
+        public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer();
     }
 
     public partial class ElementBounds
     {
         public double fixedX, fixedY, fixedWidth, fixedHeight;
-        public List<ElementBounds> ChildBounds = new List<ElementBounds>();
         public static ElementBounds Fill => new ElementBounds();
         public static ElementBounds Fixed(double x, double y, double width = 0, double height = 0) => new ElementBounds { fixedX = x, fixedY = y, fixedWidth = width, fixedHeight = height };
-        public ElementBounds WithChildren(params ElementBounds[] bounds) { ChildBounds.AddRange(bounds); return this; }
-        public ElementBounds BelowCopy(double fixedDeltaX = 0, double fixedDeltaY = 0) => Fixed(fixedX + fixedDeltaX, fixedY + fixedHeight + fixedDeltaY, fixedWidth, fixedHeight);
     }
 
     public static class ElementStdBounds
@@ -38,11 +35,8 @@ namespace Vintagestory.API.Client
     /// <summary>Records each element a dialog adds, as "kind: text", in order</summary>
     public partial class GuiComposer
     {
-        public string DialogName;
         public List<string> Elements = new List<string>();
         public Dictionary<string, string> DynamicTexts = new Dictionary<string, string>();
-        public bool Composed;
-        public GuiComposer(string name) { DialogName = name; }
 
         GuiComposer Add(string element) { Elements.Add(element); return this; }
         public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true) => this;
@@ -55,7 +49,7 @@ namespace Vintagestory.API.Client
         public GuiComposer AddSlot(ItemSlot slot, ElementBounds bounds) => Add("slot: " + (slot.Itemstack?.Collectible.Code.ToString() ?? "empty"));
         public GuiComposer AddDynamicText(string text, object font, ElementBounds bounds, string key) { DynamicTexts[key] = text; return Add("dynamictext: " + key); }
         public void SetDynamicText(string key, string text) => DynamicTexts[key] = text;
-        public GuiComposer Compose(bool focusFirstElement = true) { Composed = true; return this; }
+        public GuiComposer Compose(bool focusFirstElement = true) => this;
     }
 
     public abstract partial class GuiDialog : IDisposable

@@ -160,7 +160,6 @@ namespace Vintagestory.API.Common
         bool TryGiveItemstack(ItemStack itemstack, bool slotNotifyEffect = false);
         object OpenInventory(IInventory inventory);
         object CloseInventory(IInventory inventory);
-        List<IInventory> OpenedInventories { get; }
     }
 
     public partial interface IWorldPlayerData
@@ -186,7 +185,6 @@ namespace Vintagestory.Common
     {
         public IPlayer player;
         public Dictionary<string, InventoryBase> Inventories = new Dictionary<string, InventoryBase>();
-        public List<IInventory> OpenedInventories { get; } = new List<IInventory>();
         public int ActiveHotbarSlotNumber { get; set; }
 
         public PlayerInventoryManager(IPlayer player, ICoreAPI api)
@@ -226,12 +224,10 @@ namespace Vintagestory.Common
 
         public virtual object OpenInventory(IInventory inventory)
         {
-            if (!OpenedInventories.Contains(inventory)) OpenedInventories.Add(inventory);
             return (inventory as InventoryBase)?.Open(player);
         }
         public virtual object CloseInventory(IInventory inventory)
         {
-            OpenedInventories.Remove(inventory);
             return (inventory as InventoryBase)?.Close(player);
         }
     }

@@ -10,7 +10,6 @@ namespace Vintagestory.API.MathTools
         public BlockPos(int x, int y, int z) { X = x; Y = y; Z = z; }
         public BlockPos Copy() => new BlockPos(X, Y, Z);
         public BlockPos AddCopy(int dx, int dy, int dz) => new BlockPos(X + dx, Y + dy, Z + dz);
-        public BlockPos AddCopy(BlockFacing face) => AddCopy(face.Normali.X, face.Normali.Y, face.Normali.Z);
         public BlockPos Add(int dx, int dy, int dz) { X += dx; Y += dy; Z += dz; return this; }
         public BlockPos UpCopy(int n = 1) => AddCopy(0, n, 0);
         public Vec3d ToVec3d() => new Vec3d(X, Y, Z);
@@ -72,28 +71,16 @@ namespace Vintagestory.API.MathTools
         public string Code { get; }
         public int Index { get; }
         public Vec3i Normali { get; }
-        public bool IsHorizontal => Index < 4;
         public BlockFacing Opposite => ALLFACES[Index < 4 ? (Index + 2) % 4 : 9 - Index];
 
         BlockFacing(string code, int index, int x, int y, int z) { Code = code; Index = index; Normali = new Vec3i(x, y, z); }
 
         public static BlockFacing FromCode(string code) => Array.Find(ALLFACES, f => f.Code == code?.ToLowerInvariant());
-        /// <summary>The horizontal face a yaw (radians, 0 = looking south... as the game's) points to</summary>
-        public static BlockFacing HorizontalFromYaw(float yaw)
-        {
-            int i = (int)Math.Round(yaw / (Math.PI / 2)) % 4;
-            return new[] { SOUTH, EAST, NORTH, WEST }[(i + 4) % 4];
-        }
         public override string ToString() => Code;
     }
 
     public static class ColorUtil
     {
         public static int ColorFromRgba(int r, int g, int b, int a) => r | (g << 8) | (b << 16) | (a << 24);
-    }
-
-    public static class GameMath
-    {
-        public static float Clamp(float v, float min, float max) => Math.Max(min, Math.Min(max, v));
     }
 }

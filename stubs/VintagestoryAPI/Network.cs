@@ -47,14 +47,8 @@ namespace Vintagestory.Common
         }
     }
 
-    public partial class ServerNetworkAPI
-    {
-        public Dictionary<string, NetworkChannel> Channels = new();
-        public NetworkChannel RegisterChannel(string name) => Channels[name] = new NetworkChannel { ChannelName = name, Game = game };
-        public NetworkChannel GetChannel(string name) => Channels.GetValueOrDefault(name);
-    }
-
-    public partial class ClientNetworkAPI
+    /// <summary>Each side's channels by name</summary>
+    public partial class NetworkAPI
     {
         public Dictionary<string, NetworkChannel> Channels = new();
         public NetworkChannel RegisterChannel(string name) => Channels[name] = new NetworkChannel { ChannelName = name, Game = game };
