@@ -81,6 +81,17 @@ public class WorkbenchTests
     }
 
     [Fact]
+    public void ASyncAfterTheCraftingPlayerLeftDropsThem()
+    {
+        Place();
+        var clientBench = (BeWorkbenchExtended)game.ClientWorld.Accessor.GetBlockEntity(left);
+        clientBench.SetPlayerCrafting(player, true);
+        game.Players.Remove(player);
+        Bench.MarkDirty();
+        Assert.Equal(0, clientBench.CraftSpeed);
+    }
+
+    [Fact]
     public void ATakenRightSpaceRefusesThePlacement()
     {
         game.ServerWorld.BlockAccessor.SetBlock(game.Stack("game:rock-granite").Id, right);

@@ -201,7 +201,11 @@ namespace Vintagestory.Common
     }
 
     public partial class NetworkAPI { protected Game game; public NetworkAPI(Game game) { this.game = game; } }
-    public partial class ServerNetworkAPI : NetworkAPI, IServerNetworkAPI { public ServerNetworkAPI(Game game) : base(game) { } }
+    public partial class ServerNetworkAPI : NetworkAPI, IServerNetworkAPI
+    {
+        public ServerNetworkAPI(Game game) : base(game) { }
+        IServerNetworkChannel IServerNetworkAPI.GetChannel(string name) => GetChannel(name);
+    }
     public partial class ClientNetworkAPI : NetworkAPI, IClientNetworkAPI { public ClientNetworkAPI(Game game) : base(game) { } }
 
     public abstract partial class CoreAPIBase : ICoreAPI

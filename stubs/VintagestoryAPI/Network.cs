@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ProtoBuf;
+using Vintagestory.API.Common;
 using Vintagestory.API.Client;
 using Vintagestory.API.Server;
 using Vintagestory.Common;
@@ -12,13 +13,15 @@ namespace Vintagestory.API.Common
     public partial interface INetworkAPI
     {
         NetworkChannel RegisterChannel(string channelName);
-        NetworkChannel GetChannel(string channelName);
+        INetworkChannel GetChannel(string channelName);
     }
+    public interface INetworkChannel { }
 }
 
 namespace Vintagestory.API.Server
 {
-    public partial interface IServerNetworkChannel { void BroadcastPacket<T>(T message, params IServerPlayer[] exceptPlayers); }
+    public partial interface IServerNetworkAPI { new IServerNetworkChannel GetChannel(string channelName); }
+    public partial interface IServerNetworkChannel : INetworkChannel { void BroadcastPacket<T>(T message, params IServerPlayer[] exceptPlayers); }
 }
 
 namespace Vintagestory.API.Client
@@ -48,10 +51,11 @@ namespace Vintagestory.Common
     }
 
     /// <summary>Each side's channels by name</summary>
-    public partial class NetworkAPI
+    public partial class NetworkAPI : INetworkAPI
     {
         public Dictionary<string, NetworkChannel> Channels = new();
         public NetworkChannel RegisterChannel(string name) => Channels[name] = new NetworkChannel { ChannelName = name, Game = game };
         public NetworkChannel GetChannel(string name) => Channels.GetValueOrDefault(name);
+        INetworkChannel INetworkAPI.GetChannel(string name) => GetChannel(name);
     }
 }

@@ -53,7 +53,7 @@ public class EntityFishingHook : Entity
         if (api.World.Side == EnumAppSide.Server)
         {
             sapi = api as ICoreServerAPI;
-            serverChannel = api.Network.GetChannel("fishingchannel");
+            serverChannel = sapi.Network.GetChannel("fishingchannel");
         }
 
     }

@@ -104,7 +104,7 @@ namespace workbenchexpansion.src.block
                 BlockFacing horizontally = BlockFacing.FromCode(base.LastCodePart(0));
                 BlockSelection blockSelClone = blockSel.Clone();
                 blockSelClone.Position = SharedLibrary.BlockPosCalculator.GetLeftToRightPositionHorizontal(-1, 0, horizontally, blockSel.Position);
-                MainBlock().OnBlockInteractStart(world, byPlayer, blockSelClone);
+                return MainBlock().OnBlockInteractStart(world, byPlayer, blockSelClone);
             }
             return base.OnBlockInteractStart(world, byPlayer, blockSel);
         }

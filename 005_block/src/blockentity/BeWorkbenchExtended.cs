@@ -351,7 +351,7 @@ namespace workbenchexpansion.src.blockentity
                 {
 
                     IPlayer player = Api.World.PlayerByUid(key);
-                    if (!clientIds.Contains(player.ClientId))
+                    if (player == null || !clientIds.Contains(player.ClientId))
                     {
                         playersGrinding.Remove(key);
                     }
