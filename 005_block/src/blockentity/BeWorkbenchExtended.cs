@@ -208,13 +208,13 @@ namespace workbenchexpansion.src.blockentity
 
         private void OnSlotModified(int slotId)
         {
-            if (Api is ICoreClientAPI capi)
+            if (Api is ICoreClientAPI)
             {
                 clientDialog?.Update(inputCraftTime, MaxCraftingTime());
             }
             else
             {
-                if (Api is ICoreServerAPI sapi)
+                if (Api is ICoreServerAPI)
                 {
                     FindMatchingRecipe();
                 }
@@ -267,7 +267,7 @@ namespace workbenchexpansion.src.blockentity
 
             if (Api.World is IServerWorldAccessor)
             {
-                ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos.X, Pos.Y, Pos.Z, (int)1000, null);
+                ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos.X, Pos.Y, Pos.Z, 1000, null);
                 byPlayer.InventoryManager.OpenInventory(inventory);
                 MarkDirty();
             }
@@ -276,7 +276,7 @@ namespace workbenchexpansion.src.blockentity
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
         {
-            if (packetid == (int)1000)
+            if (packetid == 1000)
             {
                 
                 if (clientDialog == null || !clientDialog.IsOpened())
@@ -290,7 +290,7 @@ namespace workbenchexpansion.src.blockentity
                 }                
             }
 
-            if (packetid == (int)1001)
+            if (packetid == 1001)
             {
                 IClientWorldAccessor clientWorld = (IClientWorldAccessor)Api.World;
                 clientWorld.Player.InventoryManager.CloseInventory(base.Inventory);
@@ -305,7 +305,7 @@ namespace workbenchexpansion.src.blockentity
                 Api.World.BlockAccessor.GetChunkAtBlockPos(Pos.X, Pos.Y, Pos.Z).MarkModified();                
                 return;
             }
-            if (packetid == (int)1001 && player.InventoryManager != null)
+            if (packetid == 1001 && player.InventoryManager != null)
             {
                 player.InventoryManager.CloseInventory(base.Inventory);
             }
