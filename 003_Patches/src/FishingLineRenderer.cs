@@ -60,7 +60,7 @@ public class FishingLineRenderer : IRenderer, IDisposable
             EntityPlayer player = capi.World.GetEntityById(val.Key) as EntityPlayer;
             Entity hook = capi.World.GetEntityById(val.Value);
 
-            if (player == null || hook == null || player.Pos.XYZ.DistanceTo(capi.World.Player.Entity.Pos.XYZ) > 100) continue;
+            if (player == null || hook == null || player.Pos.XYZ.DistanceTo(capi.World.Player.Entity.Pos.XYZ) > RenderRange) continue;
 
             if (player.Player.InventoryManager.ActiveHotbarSlot.Itemstack == null || player.Player.InventoryManager.ActiveHotbarSlot.Itemstack.Collectible.FirstCodePart(0) != "fishingpole") 
             {
@@ -155,8 +155,8 @@ public class FishingLineRenderer : IRenderer, IDisposable
         prog.Use();
 
         AssetLocation silverTexture = new AssetLocation("block/metal/plate/silver.png");
-        int textureSIlver = capi.Render.GetOrLoadTexture(silverTexture);
-        rpi.BindTexture2d(textureSIlver);
+        int silverTextureId = capi.Render.GetOrLoadTexture(silverTexture);
+        rpi.BindTexture2d(silverTextureId);
 
         prog.ProjectionMatrix = rpi.CurrentProjectionMatrix;
         prog.ViewMatrix = rpi.CameraMatrixOriginf;

@@ -90,7 +90,6 @@ namespace Vintagestory.API.Common
     public partial interface IModLoader
     {
         T GetModSystem<T>(bool withInheritance = true) where T : ModSystem;
-        ModSystem GetModSystem(string fullName);
         IEnumerable<ModSystem> Systems { get; }
     }
 
@@ -100,7 +99,6 @@ namespace Vintagestory.API.Common
         public IEnumerable<ModSystem> Systems => systems;
         public T GetModSystem<T>(bool withInheritance = true) where T : ModSystem
             => (T)systems.FirstOrDefault(s => withInheritance ? s is T : s.GetType() == typeof(T));
-        public ModSystem GetModSystem(string fullName) => systems.FirstOrDefault(s => s.GetType().FullName == fullName || s.GetType().Name == fullName);
     }
 
     public partial class BlockSelection

@@ -64,7 +64,7 @@ public class EntityFishingHook : Entity
 
         if (World.Side == EnumAppSide.Server)
         {
-            if (castedBy == null || !castedBy.Alive || castedBy.ServerPos.DistanceTo(ServerPos) > 50 || bait == null || (castedBy.Player as IServerPlayer).ClientId == 0)
+            if (castedBy == null || !castedBy.Alive || castedBy.ServerPos.DistanceTo(ServerPos) > 50 || bait == null || castedBy.Player.ClientId == 0)
             {
                 ReturnBait();
                 Die(EnumDespawnReason.Death);
@@ -233,8 +233,7 @@ public class EntityFishingHook : Entity
 
     public LootObject GenerateRewards(string waterType)
     {
-        ModSystem mod = Api.ModLoader.GetModSystem("FishingMod");
-        FishingMod fishMod = (FishingMod)mod;
+        FishingMod fishMod = Api.ModLoader.GetModSystem<FishingMod>();
 
         Dictionary<string, double> type = GenerateTypes(sapi.World, ServerPos.XYZ, CalculateFishingPower());
 
@@ -394,7 +393,7 @@ public class EntityFishingHook : Entity
 
         if (fluidBlocks < 500)
         {
-            return (0 - 500) + (fluidBlocks + polePower + bait.Collectible.Attributes["baitPower"].AsInt(0));
+            return fluidBlocks + polePower + bait.Collectible.Attributes["baitPower"].AsInt(0) - 500;
         } else
         {
             return (fluidBlocks / 80) + polePower + bait.Collectible.Attributes["baitPower"].AsInt(0); 
