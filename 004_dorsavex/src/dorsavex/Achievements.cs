@@ -106,7 +106,7 @@ namespace Achievements
 
 		internal static void SortAchievementList()
 		{
-			allAchievements = allAchievements.OrderBy(x => x.GetModID().ToString()).ThenBy(x => x.GetSortOrder()).ToList();
+			allAchievements = allAchievements.OrderBy(x => x.GetModID()).ThenBy(x => x.GetSortOrder()).ToList();
 		}
 
 		internal static List<Achievement> GetAllAchievements()
